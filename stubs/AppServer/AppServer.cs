@@ -54,28 +54,28 @@ namespace AppServer
             return pDataIN.Length;
         }
 
-        public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+        /// <summary>Hands the input array back, with its length and no error.</summary>
+        private int HandBack(string operation, object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Call("EjecutarSQL", pDataIN);
+            Call(operation, pDataIN);
             pDataOUT = pDataIN;
             pStError = "";
             return pDataIN.Length;
         }
 
+        public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+        {
+            return HandBack("EjecutarSQL", pDataIN, out pDataOUT, out pStError);
+        }
+
         public int Procesar(object[] pDataIn, out object[] pDataOut, out string pStError)
         {
-            Call("Procesar", pDataIn);
-            pDataOut = pDataIn;
-            pStError = "";
-            return pDataIn.Length;
+            return HandBack("Procesar", pDataIn, out pDataOut, out pStError);
         }
 
         public int Progreso(object[] pDataIn, out object[] pDataOut, out string pStError)
         {
-            Call("Progreso", pDataIn);
-            pDataOut = pDataIn;
-            pStError = "";
-            return pDataIn.Length;
+            return HandBack("Progreso", pDataIn, out pDataOut, out pStError);
         }
 
         public void BuscarPathProgramaArreglo(object[] pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object[] pDataOUT)
