@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using KNmCcontBD;
 using Xunit;
 
 namespace KNmCcontBD.Tests
