@@ -109,13 +109,10 @@ namespace KNmCcontBD
                     return DBNull.Value;
                 return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ets)
             {
-                InicializaServer();
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                    return DBNull.Value;
-                return result;
+                // Not retried: the server may already have applied the delta.
+                throw new COMException(ets.GetType().FullName + this.Message);
             }
             catch (Exception ea)
             {
@@ -589,14 +586,10 @@ namespace KNmCcontBD
                 pDataOUT = pDataArrayOut;
                 return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-                var pDataArrayIN = (object[])pDataIN;
-                object[] pDataArrayOut;
-                int result = com.EjecutarSQL(pDataArrayIN, out pDataArrayOut, out pStError);
-                pDataOUT = pDataArrayOut;
-                return result;
+                // Not retried: the server may already have run the command.
+                throw new COMException(ex.GetType().FullName + "  " + this.Message);
             }
             catch (Exception ex)
             {
@@ -672,14 +665,10 @@ namespace KNmCcontBD
                 pDataOut = pDataOutArrayOut;
                 return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-                var pDataInArrayIN = (object[])pDataIn;
-                object[] pDataOutArrayOut;
-                int result = com.Progreso(pDataInArrayIN, out pDataOutArrayOut, out pStError);
-                pDataOut = pDataOutArrayOut;
-                return result;
+                // Not retried: the server may already have processed the transaction.
+                throw new COMException(ex.GetType().FullName + "  " + this.Message);
             }
             catch (Exception ex)
             {

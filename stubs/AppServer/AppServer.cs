@@ -14,6 +14,8 @@ namespace AppServer
     {
         /// <summary>Provider data, shared by every session of the server.</summary>
         private static readonly ConcurrentDictionary<string, object> Providers = new ConcurrentDictionary<string, object>();
+        /// <summary>How long each call after the login takes before it is worked, for a slow server.</summary>
+        public static TimeSpan Delay = TimeSpan.Zero;
         private string user;
         private string company;
 
@@ -21,6 +23,7 @@ namespace AppServer
         private void Call(string operation, params object[] args)
         {
             Console.WriteLine(operation + " " + string.Join(" ", args));
+            Thread.Sleep(Delay);
             if (user == null)
                 throw new FaultException(operation + ": no user has logged in in this session");
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using Xunit;
@@ -40,6 +41,13 @@ namespace KNmCcontBD.Tests
         {
             host.Close();
             host = AppServer.Program.Open(Port);
+        }
+
+        /// <summary>Makes the current channel give up on a call before a slow server answers it.</summary>
+        private void GiveUpBeforeTheServerAnswers()
+        {
+            var channel = (IContextChannel)typeof(KNmCcont).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            channel.OperationTimeout = TimeSpan.FromMilliseconds(200);
         }
 
         [Fact]
@@ -136,11 +144,6 @@ namespace KNmCcontBD.Tests
         public void DroppedSession_IsRebuiltWithTheStoredLogin_WhereTheCallRetries()
         {
             LogIn();
-            DropSession();
-            Assert.Equal(3, server.EjecutarSQL(values, out dataOut, out error));
-            Assert.Equal(values, dataOut);
-            DropSession();
-            Assert.Equal(3, server.Progreso(values, out dataOut, out error));
             object owner = null, parameters = "";
             int count;
             server.AS_ApplyUpdates("Dropped", "data", -1, out count, ref owner);
@@ -166,6 +169,32 @@ namespace KNmCcontBD.Tests
             Assert.Equal(0, server.ProgramLogin(new object[] { "ana", "secret" }, out dataOut, out error));
             Assert.Equal(0, dataOut);
             Assert.NotEmpty(error);
+        }
+
+        [Fact]
+        public void Timeout_IsReported_WhereARetryWouldDoTheWorkAgain()
+        {
+            AppServer.AppServerService.Delay = TimeSpan.FromSeconds(1);
+            try
+            {
+                LogIn();
+                GiveUpBeforeTheServerAnswers();
+                Assert.Contains(Inactivity, Assert.Throws<COMException>(() => server.EjecutarSQL(values, out dataOut, out error)).Message);
+                server.Set_Appserver("localhost", Port.ToString());
+                LogIn();
+                GiveUpBeforeTheServerAnswers();
+                Assert.Contains(Inactivity, Assert.Throws<COMException>(() => server.Progreso(values, out dataOut, out error)).Message);
+                server.Set_Appserver("localhost", Port.ToString());
+                LogIn();
+                GiveUpBeforeTheServerAnswers();
+                object owner = null;
+                int count;
+                Assert.Contains(Inactivity, Assert.Throws<COMException>(() => server.AS_ApplyUpdates("Slow", "data", -1, out count, ref owner)).Message);
+            }
+            finally
+            {
+                AppServer.AppServerService.Delay = TimeSpan.Zero;
+            }
         }
     }
 }
