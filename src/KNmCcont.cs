@@ -75,6 +75,9 @@ namespace KNmCcontBD
         {
             // Stored so InicializaServer can open an identical channel later.
             g_valueA = valueA; g_valueB = valueB;
+            // The channel it replaces, often left faulted by a failure, is released first.
+            if (this.com != null)
+                ((IClientChannel)this.com).Abort();
             // Only the Channel is kept; the wrapper object itself is not retained.
             var ez = new ServiceWrapper<IKNmCcontWCF>(valueA, valueB);
             this.com = ez.Channel;
