@@ -702,7 +702,19 @@ namespace KNmCcontBD
             }
             else
             {
-                ((ICommunicationObject)(IClientChannel)com).Close();
+                // A Close that fails or times out leaves the channel to be aborted.
+                try
+                {
+                    ((ICommunicationObject)(IClientChannel)com).Close();
+                }
+                catch (CommunicationException)
+                {
+                    ((IClientChannel)com).Abort();
+                }
+                catch (TimeoutException)
+                {
+                    ((IClientChannel)com).Abort();
+                }
             }
         }
     }
