@@ -79,8 +79,7 @@ namespace KNmCcontBD
             if (this.com != null)
                 ((IClientChannel)this.com).Abort();
             // Only the Channel is kept; the wrapper object itself is not retained.
-            var ez = new ServiceWrapper<IKNmCcontWCF>(valueA, valueB);
-            this.com = ez.Channel;
+            this.com = new ServiceWrapper<IKNmCcontWCF>(valueA, valueB).Channel;
         }
 
         #region IAppserver
