@@ -704,7 +704,7 @@ namespace KNmCcontBD
                 // A Close that fails or times out leaves the channel to be aborted.
                 try
                 {
-                    ((ICommunicationObject)(IClientChannel)com).Close();
+                    ((IClientChannel)com).Close();
                 }
                 catch (CommunicationException)
                 {
