@@ -508,8 +508,7 @@ namespace KNmCcontBD
             try
             {
                 var pDataArrayIN = (object[])pDataIN;
-                int result = com.GenerarRMT(pDataArrayIN);
-                return result;
+                return com.GenerarRMT(pDataArrayIN);
             }
             catch (FaultException ex)
             {
