@@ -37,7 +37,7 @@ namespace KNmCcontBD
         /// Appended to the exception type name when a timeout or communication failure is reported
         /// to the COM caller instead of being retried.
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         #endregion
 
         #region Constructors/Destructors
@@ -114,7 +114,7 @@ namespace KNmCcontBD
             catch (TimeoutException ets)
             {
                 // Not retried: the server may already have applied the delta.
-                throw new COMException(ets.GetType().FullName + this.Message);
+                throw new COMException(ets.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception ea)
             {
@@ -214,7 +214,7 @@ namespace KNmCcontBD
             {
                 // Unlike communication failures, a timeout here is not retried; the caller
                 // receives the inactivity message.
-                throw new COMException(ets.GetType().FullName + this.Message);
+                throw new COMException(ets.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception ea)
             {
@@ -239,7 +239,7 @@ namespace KNmCcontBD
             }
             catch (TimeoutException ets)
             {
-                throw new COMException(ets.GetType().FullName + this.Message);
+                throw new COMException(ets.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception ea)
             {
@@ -264,7 +264,7 @@ namespace KNmCcontBD
             }
             catch (TimeoutException ets)
             {
-                throw new COMException(ets.GetType().FullName + this.Message);
+                throw new COMException(ets.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception ea)
             {
@@ -289,7 +289,7 @@ namespace KNmCcontBD
             }
             catch (TimeoutException ets)
             {
-                throw new COMException(ets.GetType().FullName + this.Message);
+                throw new COMException(ets.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception ea)
             {
@@ -316,7 +316,7 @@ namespace KNmCcontBD
             }
             catch (TimeoutException ets)
             {
-                throw new COMException(ets.GetType().FullName + this.Message);
+                throw new COMException(ets.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception ea)
             {
@@ -400,11 +400,11 @@ namespace KNmCcontBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + this.Message);
+                throw new COMException(ex.GetType().FullName + this.InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + this.Message);
+                throw new COMException(ex.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -428,11 +428,11 @@ namespace KNmCcontBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + this.Message);
+                throw new COMException(ex.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + this.Message);
+                throw new COMException(ex.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -456,11 +456,11 @@ namespace KNmCcontBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + this.Message);
+                throw new COMException(ex.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + this.Message);
+                throw new COMException(ex.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -487,11 +487,11 @@ namespace KNmCcontBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + this.Message);
+                throw new COMException(ex.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + this.Message);
+                throw new COMException(ex.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -516,11 +516,11 @@ namespace KNmCcontBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + this.Message);
+                throw new COMException(ex.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + this.Message);
+                throw new COMException(ex.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -545,11 +545,11 @@ namespace KNmCcontBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + this.Message);
+                throw new COMException(ex.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + this.Message);
+                throw new COMException(ex.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -590,7 +590,7 @@ namespace KNmCcontBD
             catch (TimeoutException ex)
             {
                 // Not retried: the server may already have run the command.
-                throw new COMException(ex.GetType().FullName + "  " + this.Message);
+                throw new COMException(ex.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -669,7 +669,7 @@ namespace KNmCcontBD
             catch (TimeoutException ex)
             {
                 // Not retried: the server may already have processed the transaction.
-                throw new COMException(ex.GetType().FullName + "  " + this.Message);
+                throw new COMException(ex.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (Exception ex)
             {
