@@ -700,7 +700,6 @@ namespace KNmCcontBD
             }
             else
             {
-                // A Close that fails or times out leaves the channel to be aborted.
                 try
                 {
                     ((IClientChannel)com).Close();
